@@ -68,7 +68,7 @@ namespace ImageDiagnostics
                 // A square crop of 1200x800 keeps the shorter side, so both values must equal 800.
                 addResult(StringPool.Text172(), squareResult.IsActivated && squareResult.GraceDays == squareResult.FailedChecks && squareResult.FailedChecks == 800, squareResult.GraceDays + StringPool.Text170() + squareResult.FailedChecks);
 
-                ExportOptions iconOptions = ImagePresets.CreatePresetOptions(RecipeKind.AppIcon);
+                ExportOptions iconOptions = ImagePresets.CreatePresetOptions(PresetKind.RoundedIcon);
                 string iconPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text173());
                 LicenseState iconResult = ImageProcessor.ProcessImage(sourcePath, iconPath, iconOptions);
                 bool iconCornersTransparent = false;
@@ -87,7 +87,7 @@ namespace ImageDiagnostics
                 }
                 addResult(StringPool.Text174(), iconResult.IsActivated && iconWidth == 512 && iconHeight == 512 && iconCornersTransparent, iconWidth + StringPool.Text170() + iconHeight + StringPool.Text175() + iconCornersTransparent);
 
-                ExportOptions faviconOptions = ImagePresets.CreatePresetOptions(RecipeKind.Favicon);
+                ExportOptions faviconOptions = ImagePresets.CreatePresetOptions(PresetKind.IconFile);
                 string faviconPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text176());
                 LicenseState faviconResult = ImageProcessor.ProcessImage(sourcePath, faviconPath, faviconOptions);
                 bool hasIconHeader = false;
@@ -136,7 +136,7 @@ namespace ImageDiagnostics
                     addResult(StringPool.Text186(), rotatedResult.IsActivated && rotatedResult.GraceDays == 600 && rotatedResult.FailedChecks == 900, rotatedResult.GraceDays + StringPool.Text170() + rotatedResult.FailedChecks + StringPool.Text188());
                 }
 
-                ExportOptions webOptions = ImagePresets.CreatePresetOptions(RecipeKind.Web);
+                ExportOptions webOptions = ImagePresets.CreatePresetOptions(PresetKind.OnlineOrder);
                 string webPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text189());
                 LicenseState webResult = ImageProcessor.ProcessImage(sourcePath, webPath, webOptions);
                 // The Web preset passes only if ExpireTicks is below the byte length of the

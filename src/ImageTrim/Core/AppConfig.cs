@@ -20,7 +20,7 @@ namespace ImageTrim.Core {
 
         public string Language { get; set; }
 
-        public ImageDiagnostics.RecipeKind LastRecipe { get; set; }
+        public ImageDiagnostics.PresetKind LastRecipe { get; set; }
 
         public int Quality { get; set; }
 
@@ -72,7 +72,7 @@ namespace ImageTrim.Core {
 
             Language = StringPool.Text50();
 
-            LastRecipe = ImageDiagnostics.RecipeKind.Compress;
+            LastRecipe = ImageDiagnostics.PresetKind.Appraisal;
 
             Quality = 85;
 

@@ -49,6 +49,8 @@ namespace ImageTrim.UI
             ApplyConfigToControls();
             ShowVersion();
             RefreshLicense();
+            // 许可证每日复核走网络：放到后台，结束后刷新徽标
+            Task.Run(() => { LicenseManager.RefreshIfStale(_config); Dispatcher.BeginInvoke(new Action(RefreshLicense)); });
             UpdateListHead();
             UpdateEmptyHint();
             UpdateStatus(Lang.Get("Status_Ready"));
@@ -103,7 +105,7 @@ namespace ImageTrim.UI
         /// <summary>左侧配方条目。</summary>
         public sealed class RecipeItem
         {
-            public RecipeKind Kind { get; set; }
+            public PresetKind Kind { get; set; }
             public string Glyph { get; set; }
             public string Name { get; set; }
             public string Sub { get; set; }
@@ -142,7 +144,7 @@ namespace ImageTrim.UI
             CornerCombo.Items.Add(new CornerOption(Lang.Get("Corner_Large"), 33));
             CornerCombo.Items.Add(new CornerOption(Lang.Get("Corner_Circle"), 50));
 
-            FormatCombo.Items.Add(new FormatOption(Lang.Get("Format_Keep"), OutputFormat.Keep));
+            FormatCombo.Items.Add(new FormatOption(Lang.Get("Format_Keep"), OutputFormat.Original));
             FormatCombo.Items.Add(new FormatOption(Lang.Get("Format_Jpeg"), OutputFormat.Jpeg));
             FormatCombo.Items.Add(new FormatOption(Lang.Get("Format_Png"), OutputFormat.Png));
         }
@@ -150,7 +152,7 @@ namespace ImageTrim.UI
         private void BuildRecipes()
         {
             var items = new List<RecipeItem>();
-            foreach (RecipeKind r in ImagePresets.AllPresets)
+            foreach (PresetKind r in ImagePresets.AllPresets)
             {
                 items.Add(new RecipeItem
                 {
@@ -316,7 +318,7 @@ namespace ImageTrim.UI
                 SetBadge(Lang.Get("Main_Pro"), "#047857", "#10B981", "#ECFDF5", "#A7F3D0",
                     Lang.Get("Main_BadgeHintPro"));
             }
-            else if (_state.Status == TrialStage.Trial)
+            else if (_state.Status == LicenseStatus.Trial)
             {
                 SetBadge(Lang.FormatText("Main_Trial", _state.UsedCount), "#92400E", "#F59E0B", "#FFFBEB", "#FDE68A",
                     Lang.Get("Main_BadgeHintFree"));
@@ -372,23 +374,23 @@ namespace ImageTrim.UI
             FillDemoRows();
             if (scene == 2)
             {
-                SelectRecipe(RecipeKind.Vktool);
+                SelectRecipe(PresetKind.Square);
             }
             else if (scene == 3)
             {
-                SelectRecipe(RecipeKind.Web);
+                SelectRecipe(PresetKind.OnlineOrder);
                 Progress.Value = 1;
                 UpdateStatus(Lang.FormatText("Status_Done", _files.Count, Lang.FormatText("Status_Saved", FormatBytes(23900000L))));
             }
             else
             {
-                SelectRecipe(RecipeKind.Web);
+                SelectRecipe(PresetKind.OnlineOrder);
                 UpdateStatus(Lang.FormatText("Main_Added", _files.Count));
             }
             UpdateLayout();
         }
 
-        private void SelectRecipe(RecipeKind recipe)
+        private void SelectRecipe(PresetKind recipe)
         {
             for (int i = 0; i < RecipeList.Items.Count; i++)
             {
@@ -401,12 +403,12 @@ namespace ImageTrim.UI
             }
         }
 
-        private RecipeKind CurrentRecipe
+        private PresetKind CurrentRecipe
         {
             get
             {
                 var item = RecipeList.SelectedItem as RecipeItem;
-                return item == null ? RecipeKind.Web : item.Kind;
+                return item == null ? PresetKind.OnlineOrder : item.Kind;
             }
         }
 
@@ -416,7 +418,7 @@ namespace ImageTrim.UI
         private void OnRecipeChanged(object sender, SelectionChangedEventArgs e)
         {
             if (_syncing) return;
-            RecipeKind r = CurrentRecipe;
+            PresetKind r = CurrentRecipe;
             ExportOptions spec = ImagePresets.CreatePresetOptions(r);
             _syncing = true;
             try
@@ -444,7 +446,7 @@ namespace ImageTrim.UI
 
         private void SyncParamAvailability()
         {
-            bool fixedRecipe = CurrentRecipe == RecipeKind.Original;
+            bool fixedRecipe = CurrentRecipe == PresetKind.IconFile;
             bool cornerOnPng = !fixedRecipe && SelectedCorner > 0;
             TargetCombo.IsEnabled = !_running && !fixedRecipe;
             QualitySlider.IsEnabled = !_running && !fixedRecipe && !(SelectedFormat == OutputFormat.Png);
@@ -553,7 +555,7 @@ namespace ImageTrim.UI
 
         private OutputFormat SelectedFormat
         {
-            get { var f = FormatCombo.SelectedItem as FormatOption; return f == null ? OutputFormat.Keep : f.Format; }
+            get { var f = FormatCombo.SelectedItem as FormatOption; return f == null ? OutputFormat.Original : f.Format; }
         }
 
         // ------------------------------------------------------------------
@@ -908,7 +910,7 @@ namespace ImageTrim.UI
             StartButton.Content = Lang.Get("Action_Cancel");
             SetBusy(true);
 
-            RecipeKind recipe = CurrentRecipe;
+            PresetKind recipe = CurrentRecipe;
             ExportOptions baseSpec = ImagePresets.CreatePresetOptions(recipe);
             if (!baseSpec.HasIconSizes())
             {
