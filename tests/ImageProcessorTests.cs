@@ -88,11 +88,13 @@ namespace ImageTrim.Tests
             Assert.False(ImageProcessor.ProcessImage(source, Path.Combine(Dir, "plain.jpg"), keep).IsTrial);
         }
 
-        [Fact]
-        public void ExifOrientationTurnsThePicture()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ExifOrientationTurnsThePicture(bool bigEndian)
         {
             string source = DrawPicture("turned.jpg", 900, 600);
-            File.WriteAllBytes(source, WithOrientation(File.ReadAllBytes(source), 6));
+            File.WriteAllBytes(source, WithOrientation(File.ReadAllBytes(source), 6, bigEndian));
 
             int width, height;
             long bytes;
@@ -211,16 +213,24 @@ namespace ImageTrim.Tests
             Assert.False(ImageProcessor.TryReadImageInfo(text, out width, out height, out bytes));
         }
 
-        /// <summary>A JPEG with an EXIF APP1 segment holding only the orientation tag.</summary>
-        private static byte[] WithOrientation(byte[] jpeg, byte orientation)
+        /// <summary>A JPEG with an EXIF APP1 segment holding only the orientation tag, in either byte order.</summary>
+        private static byte[] WithOrientation(byte[] jpeg, byte orientation, bool bigEndian)
         {
-            byte[] app1 =
-            {
-                0xFF, 0xE1, 0, 34, (byte)'E', (byte)'x', (byte)'i', (byte)'f', 0, 0,
-                (byte)'I', (byte)'I', 42, 0, 8, 0, 0, 0,
-                1, 0, 0x12, 0x01, 3, 0, 1, 0, 0, 0, orientation, 0, 0, 0,
-                0, 0, 0, 0
-            };
+            byte[] app1 = bigEndian
+                ? new byte[]
+                {
+                    0xFF, 0xE1, 0, 34, (byte)'E', (byte)'x', (byte)'i', (byte)'f', 0, 0,
+                    (byte)'M', (byte)'M', 0, 42, 0, 0, 0, 8,
+                    0, 1, 0x01, 0x12, 0, 3, 0, 0, 0, 1, 0, orientation, 0, 0,
+                    0, 0, 0, 0
+                }
+                : new byte[]
+                {
+                    0xFF, 0xE1, 0, 34, (byte)'E', (byte)'x', (byte)'i', (byte)'f', 0, 0,
+                    (byte)'I', (byte)'I', 42, 0, 8, 0, 0, 0,
+                    1, 0, 0x12, 0x01, 3, 0, 1, 0, 0, 0, orientation, 0, 0, 0,
+                    0, 0, 0, 0
+                };
             return jpeg.Take(2).Concat(app1).Concat(jpeg.Skip(2)).ToArray();
         }
     }

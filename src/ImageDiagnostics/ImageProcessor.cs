@@ -360,7 +360,9 @@ namespace ImageDiagnostics
         {
             if (Array.IndexOf(image.PropertyIdList, OrientationTag) < 0) return 1;
             byte[] value = image.GetPropertyItem(OrientationTag).Value;
-            return value != null && value.Length >= 2 ? value[0] | value[1] << 8 : 1;
+            if (value == null || value.Length < 2) return 1;
+            int littleEndian = value[0] | value[1] << 8;
+            return littleEndian >= 1 && littleEndian <= 8 ? littleEndian : value[0] << 8 | value[1];
         }
 
         private static RotateFlipType ToRotateFlip(int orientation)
