@@ -565,6 +565,7 @@ namespace ImageTrim.UI
         {
             if (_syncing || _config == null || RbSub == null || RbSource == null || RbCustom == null) return;
             _config.IntoSubfolder = RbSub.IsChecked == true;
+            _config.OutputDir = RbCustom.IsChecked == true ? _customDir : null;
             ConfigStorage.Save(_config);
         }
 
@@ -661,7 +662,7 @@ namespace ImageTrim.UI
                 if (bmp == null) return null;
                 string root = Path.Combine(Path.GetTempPath(), "welviza-imagetrim-paste");
                 Directory.CreateDirectory(root);
-                string name = "paste-" + DateTime.Now.ToString("yyyyMMdd-HHmmss", CultureInfo.InvariantCulture) + ".png";
+                string name = "paste-" + DateTime.Now.ToString("yyyyMMdd-HHmmss-fff", CultureInfo.InvariantCulture) + ".png";
                 string path = Path.Combine(root, name);
                 var enc = new System.Windows.Media.Imaging.PngBitmapEncoder();
                 enc.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bmp));
