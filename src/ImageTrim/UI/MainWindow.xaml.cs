@@ -578,6 +578,7 @@ namespace ImageTrim.UI
                 if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
                 _customDir = dlg.SelectedPath;
                 _config.OutputDir = _customDir;
+                _config.IntoSubfolder = false;
                 ConfigStorage.Save(_config);
                 OutputBox.Text = _customDir;
                 _syncing = true;
