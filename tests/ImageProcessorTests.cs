@@ -26,14 +26,14 @@ namespace ImageTrim.Tests
             ExportOptions options = ImagePresets.CreatePresetOptions(kind);
             string dest = Path.Combine(Dir, "out", "photo" + ImageProcessor.ResolveOutputExtension(options, source));
 
-            LicenseState result = ImageProcessor.ProcessImage(source, dest, options);
+            ProcessResult result = ImageProcessor.ProcessImage(source, dest, options);
 
-            Assert.True(result.IsActivated, result.ServerUrl);
+            Assert.True(result.Success, result.ErrorDetail);
             Assert.Equal(extension, Path.GetExtension(dest));
-            Assert.Equal(dest, result.LicenseKey);
-            Assert.Equal(new FileInfo(dest).Length, result.ExpireTicks);
-            Assert.Equal(new[] { width, height }, new[] { result.GraceDays, result.FailedChecks });
-            if (options.TargetBytes > 0) Assert.True(result.ExpireTicks <= options.TargetBytes);
+            Assert.Equal(dest, result.OutputPath);
+            Assert.Equal(new FileInfo(dest).Length, result.OutputBytes);
+            Assert.Equal(new[] { width, height }, new[] { result.Width, result.Height });
+            if (options.TargetBytes > 0) Assert.True(result.OutputBytes <= options.TargetBytes);
             if (extension == ".ico")
             {
                 byte[] icon = File.ReadAllBytes(dest);
@@ -54,17 +54,17 @@ namespace ImageTrim.Tests
         {
             string source = DrawPicture("noisy.jpg", 1200, 800);
 
-            LicenseState lowered = ImageProcessor.ProcessImage(source, Path.Combine(Dir, "a.jpg"), new ExportOptions { TargetBytes = 200 * 1024, Quality = 95 });
-            Assert.True(lowered.IsActivated);
-            Assert.InRange(lowered.ExpireTicks, 1, 200 * 1024);
-            Assert.InRange(lowered.PlanId, 30, 94);
-            Assert.Equal(1200, lowered.GraceDays);
+            ProcessResult lowered = ImageProcessor.ProcessImage(source, Path.Combine(Dir, "a.jpg"), new ExportOptions { TargetBytes = 200 * 1024, Quality = 95 });
+            Assert.True(lowered.Success);
+            Assert.InRange(lowered.OutputBytes, 1, 200 * 1024);
+            Assert.InRange(lowered.Quality, 30, 94);
+            Assert.Equal(1200, lowered.Width);
 
-            LicenseState shrunk = ImageProcessor.ProcessImage(source, Path.Combine(Dir, "b.jpg"), new ExportOptions { TargetBytes = 20 * 1024, Quality = 95 });
-            Assert.True(shrunk.IsActivated);
-            Assert.InRange(shrunk.ExpireTicks, 1, 20 * 1024);
-            Assert.InRange(shrunk.GraceDays, 1, 1199);
-            Assert.Equal(1.5, (double)shrunk.GraceDays / shrunk.FailedChecks, 1);
+            ProcessResult shrunk = ImageProcessor.ProcessImage(source, Path.Combine(Dir, "b.jpg"), new ExportOptions { TargetBytes = 20 * 1024, Quality = 95 });
+            Assert.True(shrunk.Success);
+            Assert.InRange(shrunk.OutputBytes, 1, 20 * 1024);
+            Assert.InRange(shrunk.Width, 1, 1199);
+            Assert.Equal(1.5, (double)shrunk.Width / shrunk.Height, 1);
         }
 
         [Fact]
@@ -73,19 +73,19 @@ namespace ImageTrim.Tests
             string source = DrawPicture("small.jpg", 320, 240);
             var keep = new ExportOptions { TargetBytes = 5L << 20, Quality = 100, Enabled = true, Format = OutputFormat.Jpeg };
 
-            LicenseState kept = ImageProcessor.ProcessImage(source, Path.Combine(Dir, "kept.jpg"), keep);
-            Assert.True(kept.IsActivated && kept.IsTrial);
+            ProcessResult kept = ImageProcessor.ProcessImage(source, Path.Combine(Dir, "kept.jpg"), keep);
+            Assert.True(kept.Success && kept.KeptOriginal);
             Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(Path.Combine(Dir, "kept.jpg")));
 
             ExportOptions resized = keep.Clone();
             resized.MaxWidth = 300;
-            LicenseState written = ImageProcessor.ProcessImage(source, Path.Combine(Dir, "resized.jpg"), resized);
-            Assert.False(written.IsTrial);
-            Assert.Equal(new[] { 300, 225 }, new[] { written.GraceDays, written.FailedChecks });
-            Assert.True(written.ExpireTicks > written.LastCheckTicks);
+            ProcessResult written = ImageProcessor.ProcessImage(source, Path.Combine(Dir, "resized.jpg"), resized);
+            Assert.False(written.KeptOriginal);
+            Assert.Equal(new[] { 300, 225 }, new[] { written.Width, written.Height });
+            Assert.True(written.OutputBytes > written.SourceBytes);
 
             keep.Enabled = false;
-            Assert.False(ImageProcessor.ProcessImage(source, Path.Combine(Dir, "plain.jpg"), keep).IsTrial);
+            Assert.False(ImageProcessor.ProcessImage(source, Path.Combine(Dir, "plain.jpg"), keep).KeptOriginal);
         }
 
         [Theory]
@@ -103,8 +103,8 @@ namespace ImageTrim.Tests
             Assert.Equal(new FileInfo(source).Length, bytes);
 
             string dest = Path.Combine(Dir, "out", "upright.png");
-            LicenseState result = ImageProcessor.ProcessImage(source, dest, new ExportOptions { Format = OutputFormat.Png });
-            Assert.Equal(new[] { 600, 900 }, new[] { result.GraceDays, result.FailedChecks });
+            ProcessResult result = ImageProcessor.ProcessImage(source, dest, new ExportOptions { Format = OutputFormat.Png });
+            Assert.Equal(new[] { 600, 900 }, new[] { result.Width, result.Height });
             // Turned a quarter clockwise, the stored top-left corner (red) is now the top-right one.
             using (var output = new Bitmap(dest))
             {
@@ -130,7 +130,7 @@ namespace ImageTrim.Tests
             var options = new ExportOptions { CornerPercent = 20, TargetBytes = 1024 };
             string dest = Path.Combine(Dir, "out", "rounded" + ImageProcessor.ResolveOutputExtension(options, source));
 
-            Assert.True(ImageProcessor.ProcessImage(source, dest, options).IsActivated);
+            Assert.True(ImageProcessor.ProcessImage(source, dest, options).Success);
             using (var output = new Bitmap(dest))
             {
                 Assert.Equal(0, output.GetPixel(1, 1).A);
@@ -147,10 +147,10 @@ namespace ImageTrim.Tests
             var options = new ExportOptions { IconSizes = new[] { 48, 16, 300, 16 } };
             string dest = Path.Combine(Dir, "logo.ico");
 
-            LicenseState result = ImageProcessor.ProcessImage(source, dest, options);
+            ProcessResult result = ImageProcessor.ProcessImage(source, dest, options);
 
-            Assert.True(result.IsActivated);
-            Assert.Equal(256, result.GraceDays);
+            Assert.True(result.Success);
+            Assert.Equal(256, result.Width);
             byte[] icon = File.ReadAllBytes(dest);
             Assert.True(StartsWith(dest, Ico));
             Assert.Equal(3, icon[4] | icon[5] << 8);
@@ -178,10 +178,10 @@ namespace ImageTrim.Tests
             string fake = Path.Combine(Dir, "fake.jpg");
             File.WriteAllText(fake, "not a picture");
 
-            LicenseState result = ImageProcessor.ProcessImage(fake, Path.Combine(Dir, "out.jpg"), new ExportOptions());
+            ProcessResult result = ImageProcessor.ProcessImage(fake, Path.Combine(Dir, "out.jpg"), new ExportOptions());
 
-            Assert.False(result.IsActivated);
-            Assert.Equal("Err_Unsupported", result.Email);
+            Assert.False(result.Success);
+            Assert.Equal("Err_Unsupported", result.ErrorKey);
             Assert.False(File.Exists(Path.Combine(Dir, "out.jpg")));
         }
 

@@ -49,31 +49,31 @@ namespace ImageDiagnostics
                 // than that.
                 var sizeLimitOptions = new ExportOptions { TargetBytes = 102400L, Quality = 95 };
                 string sizeLimitPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text164());
-                LicenseState sizeLimitResult = ImageProcessor.ProcessImage(sourcePath, sizeLimitPath, sizeLimitOptions);
+                ProcessResult sizeLimitResult = ImageProcessor.ProcessImage(sourcePath, sizeLimitPath, sizeLimitOptions);
                 // A length of -1 marks a failed export. It keeps the size check false and stops
                 // FileInfo from reading a file that may not exist.
-                long sizeLimitLength = sizeLimitResult.IsActivated ? new FileInfo(sizeLimitPath).Length : -1L;
-                addResult(StringPool.Text165(), sizeLimitResult.IsActivated && sizeLimitLength > 0L && sizeLimitLength <= 102400L, StringPool.Text166() + sizeLimitLength / 1024L + StringPool.Text167() + sizeLimitResult.PlanId);
+                long sizeLimitLength = sizeLimitResult.Success ? new FileInfo(sizeLimitPath).Length : -1L;
+                addResult(StringPool.Text165(), sizeLimitResult.Success && sizeLimitLength > 0L && sizeLimitLength <= 102400L, StringPool.Text166() + sizeLimitLength / 1024L + StringPool.Text167() + sizeLimitResult.Quality);
 
                 var resizeOptions = new ExportOptions { MaxWidth = 400, MaxHeight = 400, Quality = 85, Format = OutputFormat.Jpeg };
                 string resizePath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text168());
-                LicenseState resizeResult = ImageProcessor.ProcessImage(sourcePath, resizePath, resizeOptions);
+                ProcessResult resizeResult = ImageProcessor.ProcessImage(sourcePath, resizePath, resizeOptions);
                 // A 1200x800 source fitted inside 400x400 keeps its 3:2 shape and becomes 400 by
-                // 267. GraceDays and FailedChecks are compared with those two numbers.
-                addResult(StringPool.Text169(), resizeResult.IsActivated && resizeResult.GraceDays == 400 && resizeResult.FailedChecks == 267, resizeResult.GraceDays + StringPool.Text170() + resizeResult.FailedChecks);
+                // 267. Width and Height are compared with those two numbers.
+                addResult(StringPool.Text169(), resizeResult.Success && resizeResult.Width == 400 && resizeResult.Height == 267, resizeResult.Width + StringPool.Text170() + resizeResult.Height);
 
                 var squareOptions = new ExportOptions { CropAspect = 1.0D, Quality = 85, Format = OutputFormat.Jpeg };
                 string squarePath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text171());
-                LicenseState squareResult = ImageProcessor.ProcessImage(sourcePath, squarePath, squareOptions);
+                ProcessResult squareResult = ImageProcessor.ProcessImage(sourcePath, squarePath, squareOptions);
                 // A square crop of 1200x800 keeps the shorter side, so both values must equal 800.
-                addResult(StringPool.Text172(), squareResult.IsActivated && squareResult.GraceDays == squareResult.FailedChecks && squareResult.FailedChecks == 800, squareResult.GraceDays + StringPool.Text170() + squareResult.FailedChecks);
+                addResult(StringPool.Text172(), squareResult.Success && squareResult.Width == squareResult.Height && squareResult.Height == 800, squareResult.Width + StringPool.Text170() + squareResult.Height);
 
                 ExportOptions iconOptions = ImagePresets.CreatePresetOptions(PresetKind.RoundedIcon);
                 string iconPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text173());
-                LicenseState iconResult = ImageProcessor.ProcessImage(sourcePath, iconPath, iconOptions);
+                ProcessResult iconResult = ImageProcessor.ProcessImage(sourcePath, iconPath, iconOptions);
                 bool iconCornersTransparent = false;
                 int iconWidth = 0, iconHeight = 0;
-                if (iconResult.IsActivated)
+                if (iconResult.Success)
                 {
                     using (var iconBitmap = new Bitmap(iconPath))
                     {
@@ -85,14 +85,14 @@ namespace ImageDiagnostics
                         iconCornersTransparent = iconBitmap.GetPixel(1, 1).A == 0 && iconBitmap.GetPixel(iconBitmap.Width - 2, 1).A == 0;
                     }
                 }
-                addResult(StringPool.Text174(), iconResult.IsActivated && iconWidth == 512 && iconHeight == 512 && iconCornersTransparent, iconWidth + StringPool.Text170() + iconHeight + StringPool.Text175() + iconCornersTransparent);
+                addResult(StringPool.Text174(), iconResult.Success && iconWidth == 512 && iconHeight == 512 && iconCornersTransparent, iconWidth + StringPool.Text170() + iconHeight + StringPool.Text175() + iconCornersTransparent);
 
                 ExportOptions faviconOptions = ImagePresets.CreatePresetOptions(PresetKind.IconFile);
                 string faviconPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text176());
-                LicenseState faviconResult = ImageProcessor.ProcessImage(sourcePath, faviconPath, faviconOptions);
+                ProcessResult faviconResult = ImageProcessor.ProcessImage(sourcePath, faviconPath, faviconOptions);
                 bool hasIconHeader = false;
                 int iconImageCount = 0;
-                if (faviconResult.IsActivated && File.Exists(faviconPath))
+                if (faviconResult.Success && File.Exists(faviconPath))
                 {
                     byte[] faviconBytes = File.ReadAllBytes(faviconPath);
                     // An ICO file starts with a zero reserved word and then type 1 for an icon,
@@ -102,7 +102,7 @@ namespace ImageDiagnostics
                     iconImageCount = faviconBytes.Length > 6 ? faviconBytes[4] | faviconBytes[5] << 8 : 0;
                 }
                 // The favicon preset must produce an icon holding exactly 7 images.
-                addResult(StringPool.Text177(), faviconResult.IsActivated && hasIconHeader && iconImageCount == 7, StringPool.Text178() + iconImageCount + StringPool.Text179() + faviconResult.ExpireTicks);
+                addResult(StringPool.Text177(), faviconResult.Success && hasIconHeader && iconImageCount == 7, StringPool.Text178() + iconImageCount + StringPool.Text179() + faviconResult.OutputBytes);
 
                 string smallSourcePath = Path.Combine(workDir, StringPool.Text180());
                 CreateSampleImage(smallSourcePath, 320, 240);
@@ -112,10 +112,10 @@ namespace ImageDiagnostics
                 // than the source.
                 var keepOptions = new ExportOptions { TargetBytes = 5L << 20, Quality = 100, Enabled = true, Format = OutputFormat.Jpeg };
                 string keepPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text180());
-                LicenseState keepResult = ImageProcessor.ProcessImage(smallSourcePath, keepPath, keepOptions);
+                ProcessResult keepResult = ImageProcessor.ProcessImage(smallSourcePath, keepPath, keepOptions);
                 // The output length is read again for the details text. This throws if the export
                 // wrote no file, and the outer catch then records it as a failure.
-                addResult(StringPool.Text181(), keepResult.IsActivated && new FileInfo(keepPath).Length <= smallSourceLength + 1L, StringPool.Text182() + smallSourceLength + StringPool.Text183() + new FileInfo(keepPath).Length + StringPool.Text184() + keepResult.IsTrial);
+                addResult(StringPool.Text181(), keepResult.Success && new FileInfo(keepPath).Length <= smallSourceLength + 1L, StringPool.Text182() + smallSourceLength + StringPool.Text183() + new FileInfo(keepPath).Length + StringPool.Text184() + keepResult.KeptOriginal);
 
                 string rotatedSourcePath = Path.Combine(workDir, StringPool.Text185());
                 // The rotated sample carries an orientation tag. If it cannot be created, the
@@ -129,19 +129,19 @@ namespace ImageDiagnostics
                 {
                     var rotatedOptions = new ExportOptions { MaxWidth = 2000, MaxHeight = 2000, Quality = 85, Format = OutputFormat.Jpeg };
                     string rotatedPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text185());
-                    LicenseState rotatedResult = ImageProcessor.ProcessImage(rotatedSourcePath, rotatedPath, rotatedOptions);
+                    ProcessResult rotatedResult = ImageProcessor.ProcessImage(rotatedSourcePath, rotatedPath, rotatedOptions);
                     // The 900x600 pixels are tagged as rotated a quarter turn, so an export that
                     // honours the tag gives 600 by 900. The 2000 limits ensure no scaling changes
                     // those numbers.
-                    addResult(StringPool.Text186(), rotatedResult.IsActivated && rotatedResult.GraceDays == 600 && rotatedResult.FailedChecks == 900, rotatedResult.GraceDays + StringPool.Text170() + rotatedResult.FailedChecks + StringPool.Text188());
+                    addResult(StringPool.Text186(), rotatedResult.Success && rotatedResult.Width == 600 && rotatedResult.Height == 900, rotatedResult.Width + StringPool.Text170() + rotatedResult.Height + StringPool.Text188());
                 }
 
                 ExportOptions webOptions = ImagePresets.CreatePresetOptions(PresetKind.OnlineOrder);
                 string webPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text189());
-                LicenseState webResult = ImageProcessor.ProcessImage(sourcePath, webPath, webOptions);
-                // The Web preset passes only if ExpireTicks is below the byte length of the
+                ProcessResult webResult = ImageProcessor.ProcessImage(sourcePath, webPath, webOptions);
+                // The Web preset passes only if OutputBytes is below the byte length of the
                 // original sample.
-                addResult(StringPool.Text190(), webResult.IsActivated && webResult.ExpireTicks < sourceLength, (sourceLength / 1024L) + StringPool.Text191() + (webResult.ExpireTicks / 1024L) + StringPool.Text146());
+                addResult(StringPool.Text190(), webResult.Success && webResult.OutputBytes < sourceLength, (sourceLength / 1024L) + StringPool.Text191() + (webResult.OutputBytes / 1024L) + StringPool.Text146());
 
                 string autoSourcePath = Path.Combine(workDir, StringPool.Text192());
                 CreateSampleImage(autoSourcePath, 1200, 800);
@@ -149,9 +149,9 @@ namespace ImageDiagnostics
                 // details so the chosen format is visible.
                 var autoOptions = new ExportOptions { TargetBytes = 81920L, Quality = 92, Format = OutputFormat.Auto };
                 string autoPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text193());
-                LicenseState autoResult = ImageProcessor.ProcessImage(autoSourcePath, autoPath, autoOptions);
-                long autoLength = autoResult.IsActivated && File.Exists(autoPath) ? new FileInfo(autoPath).Length : -1L;
-                addResult(StringPool.Text194(), autoResult.IsActivated && autoLength > 0L && autoLength <= 81920L, StringPool.Text166() + autoLength / 1024L + StringPool.Text195() + Path.GetExtension(autoPath));
+                ProcessResult autoResult = ImageProcessor.ProcessImage(autoSourcePath, autoPath, autoOptions);
+                long autoLength = autoResult.Success && File.Exists(autoPath) ? new FileInfo(autoPath).Length : -1L;
+                addResult(StringPool.Text194(), autoResult.Success && autoLength > 0L && autoLength <= 81920L, StringPool.Text166() + autoLength / 1024L + StringPool.Text195() + Path.GetExtension(autoPath));
 
                 string squareSourcePath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text196());
                 var squareSourceOptions = new ExportOptions { CropAspect = 1.0D, MaxWidth = 600, MaxHeight = 600, Quality = 90, Format = OutputFormat.Jpeg };
@@ -160,10 +160,10 @@ namespace ImageDiagnostics
                 ImageProcessor.ProcessImage(sourcePath, squareSourcePath, squareSourceOptions);
                 var roundedOptions = new ExportOptions { CornerPercent = 20, Format = OutputFormat.Png };
                 string roundedPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text197());
-                LicenseState roundedResult = ImageProcessor.ProcessImage(squareSourcePath, roundedPath, roundedOptions);
+                ProcessResult roundedResult = ImageProcessor.ProcessImage(squareSourcePath, roundedPath, roundedOptions);
                 bool roundedCornerTransparent = false;
                 bool roundedEdgeOpaque = false;
-                if (roundedResult.IsActivated)
+                if (roundedResult.Success)
                 {
                     using (var roundedBitmap = new Bitmap(roundedPath))
                     {
@@ -173,17 +173,17 @@ namespace ImageDiagnostics
                         roundedEdgeOpaque = roundedBitmap.GetPixel(roundedBitmap.Width / 2, 1).A > 200;
                     }
                 }
-                addResult(StringPool.Text198(), roundedResult.IsActivated && roundedCornerTransparent && roundedEdgeOpaque, StringPool.Text199() + roundedCornerTransparent + StringPool.Text200() + roundedEdgeOpaque);
+                addResult(StringPool.Text198(), roundedResult.Success && roundedCornerTransparent && roundedEdgeOpaque, StringPool.Text199() + roundedCornerTransparent + StringPool.Text200() + roundedEdgeOpaque);
 
                 var aspectOptions = new ExportOptions { CropAspect = 4D / 3D, Quality = 88, Format = OutputFormat.Jpeg };
                 string aspectPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text201());
-                LicenseState aspectResult = ImageProcessor.ProcessImage(sourcePath, aspectPath, aspectOptions);
+                ProcessResult aspectResult = ImageProcessor.ProcessImage(sourcePath, aspectPath, aspectOptions);
                 // Guards against division by zero when the export failed. A ratio of 0 then fails
                 // the tolerance test.
-                double ratio = aspectResult.FailedChecks == 0 ? 0.0 : (double)aspectResult.GraceDays / aspectResult.FailedChecks;
+                double ratio = aspectResult.Height == 0 ? 0.0 : (double)aspectResult.Width / aspectResult.Height;
                 // 4:3 cropped from 1200x800 gives about 1067 by 800, a ratio near 1.334. The 0.02
                 // tolerance absorbs rounding to whole pixels.
-                addResult(StringPool.Text202(), aspectResult.IsActivated && System.Math.Abs(ratio - 4D / 3D) < 0.02, aspectResult.GraceDays + StringPool.Text170() + aspectResult.FailedChecks + StringPool.Text203() + ratio.ToString(StringPool.Text204()));
+                addResult(StringPool.Text202(), aspectResult.Success && System.Math.Abs(ratio - 4D / 3D) < 0.02, aspectResult.Width + StringPool.Text170() + aspectResult.Height + StringPool.Text203() + ratio.ToString(StringPool.Text204()));
 
                 string extensionSourcePath = Path.Combine(workDir, StringPool.Text205());
                 CreateSampleImage(extensionSourcePath, 800, 600);
@@ -192,8 +192,8 @@ namespace ImageDiagnostics
                 // StringPool.Text71(). The file header must also prove the output is really JPEG.
                 string jpegExtension = ImageProcessor.ResolveOutputExtension(jpegTargetOptions, extensionSourcePath);
                 string jpegTargetPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text206() + jpegExtension);
-                LicenseState jpegTargetResult = ImageProcessor.ProcessImage(extensionSourcePath, jpegTargetPath, jpegTargetOptions);
-                bool isJpeg = jpegTargetResult.IsActivated && File.Exists(jpegTargetPath) && IsJpegFile(jpegTargetPath);
+                ProcessResult jpegTargetResult = ImageProcessor.ProcessImage(extensionSourcePath, jpegTargetPath, jpegTargetOptions);
+                bool isJpeg = jpegTargetResult.Success && File.Exists(jpegTargetPath) && IsJpegFile(jpegTargetPath);
                 addResult(StringPool.Text207(), jpegExtension == StringPool.Text71() && isJpeg, StringPool.Text208() + jpegExtension + StringPool.Text209() + isJpeg);
 
                 // This is the same 800x600 sample the JPEG check created. Here corners are
@@ -203,7 +203,7 @@ namespace ImageDiagnostics
                 var pngTargetOptions = new ExportOptions { TargetBytes = 122880L, CornerPercent = 50 };
                 string pngExtension = ImageProcessor.ResolveOutputExtension(pngTargetOptions, pngSourcePath);
                 string pngTargetPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text210() + pngExtension);
-                bool isPng = ImageProcessor.ProcessImage(pngSourcePath, pngTargetPath, pngTargetOptions).IsActivated && File.Exists(pngTargetPath) && IsPngFile(pngTargetPath);
+                bool isPng = ImageProcessor.ProcessImage(pngSourcePath, pngTargetPath, pngTargetOptions).Success && File.Exists(pngTargetPath) && IsPngFile(pngTargetPath);
                 bool pngCornerTransparent = false;
                 if (isPng)
                 {

@@ -149,20 +149,18 @@ namespace ImageDiagnostics
         }
 
         /// <summary>
-        /// Writes destPath and never throws. The result is read from LicenseState's fields:
-        /// IsActivated, written; LicenseKey, the path written; LastCheckTicks, the source's bytes;
-        /// ExpireTicks, the output's bytes; GraceDays and FailedChecks, the output's width and height;
-        /// PlanId, the JPEG quality used; IsTrial, the original was kept. On failure Email holds the
-        /// Lang key to show and ServerUrl the detail to log.
+        /// Writes destPath and never throws. On failure ErrorKey holds the Lang key to show and
+        /// ErrorDetail the detail to log; Quality is the JPEG quality used, and KeptOriginal tells
+        /// that the source was copied as it was.
         /// </summary>
-        public static LicenseState ProcessImage(string sourcePath, string destPath, ExportOptions options)
+        public static ProcessResult ProcessImage(string sourcePath, string destPath, ExportOptions options)
         {
-            var result = new LicenseState();
+            var result = new ProcessResult();
             int width, height;
             long sourceBytes;
             if (!TryReadImageInfo(sourcePath, out width, out height, out sourceBytes))
                 return Fail(result, "Err_Unsupported", "Not a readable image: " + sourcePath);
-            result.LastCheckTicks = sourceBytes;
+            result.SourceBytes = sourceBytes;
             try
             {
                 string directory = Path.GetDirectoryName(destPath);
@@ -185,12 +183,12 @@ namespace ImageDiagnostics
                         if (options.Enabled && !changed && data.Length >= sourceBytes && format.Guid == FormatOf(Path.GetExtension(sourcePath)).Guid)
                         {
                             File.Copy(sourcePath, destPath, true);
-                            result.IsTrial = true;
+                            result.KeptOriginal = true;
                         }
                         else
                         {
                             File.WriteAllBytes(destPath, data);
-                            result.PlanId = quality;
+                            result.Quality = quality;
                         }
                         width = size.Width;
                         height = size.Height;
@@ -205,18 +203,18 @@ namespace ImageDiagnostics
             {
                 return Fail(result, "Err_Failed", ex.Message);
             }
-            result.IsActivated = true;
-            result.LicenseKey = destPath;
-            result.ExpireTicks = new FileInfo(destPath).Length;
-            result.GraceDays = width;
-            result.FailedChecks = height;
+            result.Success = true;
+            result.OutputPath = destPath;
+            result.OutputBytes = new FileInfo(destPath).Length;
+            result.Width = width;
+            result.Height = height;
             return result;
         }
 
-        private static LicenseState Fail(LicenseState result, string langKey, string detail)
+        private static ProcessResult Fail(ProcessResult result, string langKey, string detail)
         {
-            result.Email = langKey;
-            result.ServerUrl = detail;
+            result.ErrorKey = langKey;
+            result.ErrorDetail = detail;
             return result;
         }
 

@@ -956,26 +956,26 @@ namespace ImageTrim.UI
                             UpdateStatus(Lang.FormatText("Status_Running", seq, total));
                         });
                         string dest = BuildDestPath(item.Path, baseSpec, mode, customDir, suffix);
-                        LicenseState r = ImageProcessor.ProcessImage(item.Path, dest, baseSpec);
-                        if (r.IsActivated)
+                        ProcessResult r = ImageProcessor.ProcessImage(item.Path, dest, baseSpec);
+                        if (r.Success)
                         {
-                            string resultText = FormatBytes(r.ExpireTicks);
-                            string statusText = r.IsTrial ? Lang.Get("Status_Skipped") : Delta(r.LastCheckTicks, r.ExpireTicks);
-                            string destPath = r.LicenseKey;
+                            string resultText = FormatBytes(r.OutputBytes);
+                            string statusText = r.KeptOriginal ? Lang.Get("Status_Skipped") : Delta(r.SourceBytes, r.OutputBytes);
+                            string destPath = r.OutputPath;
                             OnUi(delegate
                             {
                                 item.ResultText = resultText;
                                 item.StatusText = statusText;
                                 item.DestPath = destPath;
                             });
-                            saved += Math.Max(0, r.LastCheckTicks - r.ExpireTicks);
+                            saved += Math.Max(0, r.SourceBytes - r.OutputBytes);
                             _lastOutputDir = Path.GetDirectoryName(dest);
                         }
                         else
                         {
                             failed++;
-                            OnUi(delegate { item.StatusText = Lang.Get(r.Email ?? "Err_Failed"); });
-                            ErrorLog.Write("处理失败：" + item.Path + " " + r.ServerUrl, null);
+                            OnUi(delegate { item.StatusText = Lang.Get(r.ErrorKey ?? "Err_Failed"); });
+                            ErrorLog.Write("处理失败：" + item.Path + " " + r.ErrorDetail, null);
                         }
                         done++;
                         OnUi(delegate { Progress.Value = done; });
