@@ -71,7 +71,7 @@ namespace ImageTrim.Tests
         public void OriginalIsKeptWhenOnlyTheEncodingWouldChange()
         {
             string source = DrawPicture("small.jpg", 320, 240);
-            var keep = new ExportOptions { TargetBytes = 5L << 20, Quality = 100, Enabled = true, Format = OutputFormat.Jpeg };
+            var keep = new ExportOptions { TargetBytes = 5L << 20, Quality = 100, KeepOriginalIfLarger = true, Format = OutputFormat.Jpeg };
 
             ProcessResult kept = ImageProcessor.ProcessImage(source, Path.Combine(Dir, "kept.jpg"), keep);
             Assert.True(kept.Success && kept.KeptOriginal);
@@ -84,7 +84,7 @@ namespace ImageTrim.Tests
             Assert.Equal(new[] { 300, 225 }, new[] { written.Width, written.Height });
             Assert.True(written.OutputBytes > written.SourceBytes);
 
-            keep.Enabled = false;
+            keep.KeepOriginalIfLarger = false;
             Assert.False(ImageProcessor.ProcessImage(source, Path.Combine(Dir, "plain.jpg"), keep).KeptOriginal);
         }
 

@@ -29,7 +29,7 @@ namespace ImageDiagnostics {
 
         private int[] iconSizes;
 
-        private bool enabled;
+        private bool keepOriginalIfLarger;
 
 
 
@@ -63,7 +63,7 @@ namespace ImageDiagnostics {
 
         public int[] IconSizes { get { return iconSizes; } set { iconSizes = value; } }
 
-        public bool Enabled { get { return enabled; } set { enabled = value; } }
+        public bool KeepOriginalIfLarger { get { return keepOriginalIfLarger; } set { keepOriginalIfLarger = value; } }
 
 
 

@@ -110,7 +110,7 @@ namespace ImageDiagnostics
                 // 5L << 20 is 5 MiB, far above the small sample. Nothing should force
                 // recompression, and the check allows the output to be at most one byte larger
                 // than the source.
-                var keepOptions = new ExportOptions { TargetBytes = 5L << 20, Quality = 100, Enabled = true, Format = OutputFormat.Jpeg };
+                var keepOptions = new ExportOptions { TargetBytes = 5L << 20, Quality = 100, KeepOriginalIfLarger = true, Format = OutputFormat.Jpeg };
                 string keepPath = Path.Combine(workDir, StringPool.Text163(), StringPool.Text180());
                 ProcessResult keepResult = ImageProcessor.ProcessImage(smallSourcePath, keepPath, keepOptions);
                 // The output length is read again for the details text. This throws if the export

@@ -180,7 +180,7 @@ namespace ImageDiagnostics
                         byte[] data = format.Guid == ImageFormat.Jpeg.Guid ? EncodeJpeg(picture, options, ref size, out quality) : Encode(picture, format, 0);
                         // Keeps the original when nothing but the encoding would change and the new
                         // file in the same format is not smaller.
-                        if (options.Enabled && !changed && data.Length >= sourceBytes && format.Guid == FormatOf(Path.GetExtension(sourcePath)).Guid)
+                        if (options.KeepOriginalIfLarger && !changed && data.Length >= sourceBytes && format.Guid == FormatOf(Path.GetExtension(sourcePath)).Guid)
                         {
                             File.Copy(sourcePath, destPath, true);
                             result.KeptOriginal = true;

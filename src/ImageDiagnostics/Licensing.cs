@@ -557,7 +557,7 @@ namespace ImageDiagnostics
                     options.TargetBytes = 200 * 1024L;
                     options.Quality = 88;
                     options.Format = OutputFormat.Auto;
-                    options.Enabled = true;
+                    options.KeepOriginalIfLarger = true;
                     break;
                 case PresetKind.OnlineOrder:
                     options.MaxWidth = 1600;
