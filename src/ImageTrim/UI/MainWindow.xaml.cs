@@ -872,7 +872,7 @@ namespace ImageTrim.UI
         }
 
         // ------------------------------------------------------------------
-        // 阶段三：批处理引擎 + 开始 / 取消
+        // 批处理引擎 + 开始 / 取消
         // ------------------------------------------------------------------
         private void OnStart(object sender, RoutedEventArgs e)
         {
@@ -1131,7 +1131,7 @@ namespace ImageTrim.UI
             win.ShowDialog();
             if (win.LanguageChanged)
             {
-                // 语言切换：带着清单到新窗口，原窗口随即关闭（§3.3）
+                // 语言切换：带着清单到新窗口，原窗口随即关闭
                 var next = new MainWindow(_config, _files);
                 Application.Current.MainWindow = next;
                 next.Show();
