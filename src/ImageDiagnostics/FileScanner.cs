@@ -70,13 +70,13 @@ namespace ImageDiagnostics {
 
                 try { files = Directory.GetFiles(dir, StringPool.Text240(), SearchOption.TopDirectoryOnly); }
 
-                catch (Exception ex1) {
+                catch (Exception ex) {
 
                     // An unreadable folder is recorded and the walk continues; its subfolders are
                     // still tried.
                     if (errors != null) errors.Add(dir);
 
-                    ErrorLog.Write(StringPool.Text241() + dir + StringPool.Text242() + ex1.GetType().Name);
+                    ErrorLog.Write(StringPool.Text241() + dir + StringPool.Text242() + ex.GetType().Name);
 
                 }
 
@@ -94,13 +94,13 @@ namespace ImageDiagnostics {
 
                 try { subdirs = Directory.GetDirectories(dir, StringPool.Text243(), SearchOption.TopDirectoryOnly); }
 
-                catch (Exception ex2) {
+                catch (Exception ex) {
 
                     // Only added when the file listing succeeded, so one folder is not recorded
                     // twice.
                     if (files != null && errors != null) errors.Add(dir);
 
-                    ErrorLog.Write(StringPool.Text244() + dir + StringPool.Text242() + ex2.GetType().Name);
+                    ErrorLog.Write(StringPool.Text244() + dir + StringPool.Text242() + ex.GetType().Name);
 
                 }
 

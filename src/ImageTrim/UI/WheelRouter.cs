@@ -60,8 +60,8 @@ namespace ImageTrim.UI
             Visual v = node as Visual;
             if (v != null)
             {
-                DependencyObject dataTree = VisualTreeHelper.GetParent(v);
-                if (dataTree != null) { return dataTree; }
+                DependencyObject visualParent = VisualTreeHelper.GetParent(v);
+                if (visualParent != null) { return visualParent; }
             }
             FrameworkElement fe = node as FrameworkElement;
             if (fe != null && fe.Parent != null) { return fe.Parent; }
