@@ -37,11 +37,11 @@ namespace ImageDiagnostics {
 
         public static void Write(string message) { Append(StringPool.Text58(), message, null); }
 
-        public static void Write(string message, System.Exception error) { Append(StringPool.Text59(), message, error); }
+        public static void Write(string message, Exception error) { Append(StringPool.Text59(), message, error); }
 
 
 
-        private static void Append(string level, string message, System.Exception error) {
+        private static void Append(string level, string message, Exception error) {
 
             try {
 
@@ -65,7 +65,7 @@ namespace ImageDiagnostics {
 
                 // Invariant culture keeps the timestamp layout the same whatever the user's
                 // regional settings.
-                sb.Append(System.DateTime.Now.ToString(StringPool.Text61(), CultureInfo.InvariantCulture));
+                sb.Append(DateTime.Now.ToString(StringPool.Text61(), CultureInfo.InvariantCulture));
 
                 sb.Append(StringPool.Text62()).Append(level).Append(StringPool.Text63()).Append(message);
 

@@ -43,7 +43,7 @@ namespace ImageDiagnostics {
 
                 var crop = ImageProcessor.CalculateCropRect(source.Width, source.Height, 1.0);
 
-                using (var canvas = source.Clone(crop, System.Drawing.Imaging.PixelFormat.Format32bppArgb)) {
+                using (var canvas = source.Clone(crop, PixelFormat.Format32bppArgb)) {
 
                     foreach (int size in sizes) {
 
@@ -80,11 +80,11 @@ namespace ImageDiagnostics {
 
         /// <summary>规整尺寸列表：裁到 [1, 256]，去重，升序；为空时用默认尺寸。</summary>
 
-        private static System.Collections.Generic.List<int> NormalizeSizes(int[] requested) {
+        private static List<int> NormalizeSizes(int[] requested) {
 
-            var hs = new System.Collections.Generic.HashSet<int>();
+            var hs = new HashSet<int>();
 
-            var list = new System.Collections.Generic.List<int>();
+            var list = new List<int>();
 
             // Values are clamped before deduplicating, so 300 and 256 both collapse to one 256
             // entry.
@@ -113,9 +113,9 @@ namespace ImageDiagnostics {
 
         private static byte[] EncodePng(Bitmap bitmap) {
 
-            using (var ms = new System.IO.MemoryStream()) {
+            using (var ms = new MemoryStream()) {
 
-                bitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                bitmap.Save(ms, ImageFormat.Png);
 
                 return ms.ToArray();
 
@@ -127,7 +127,7 @@ namespace ImageDiagnostics {
 
         /// <summary>写 .ico 头 + entries + payload。</summary>
 
-        internal static void WriteIcoFile(string path, System.Collections.Generic.IList<int> sizes, System.Collections.Generic.IList<byte[]> images) {
+        internal static void WriteIcoFile(string path, IList<int> sizes, IList<byte[]> images) {
 
             string dir = Path.GetDirectoryName(path);
 

@@ -183,7 +183,7 @@ namespace ImageDiagnostics
                 double ratio = aspectResult.Height == 0 ? 0.0 : (double)aspectResult.Width / aspectResult.Height;
                 // 4:3 cropped from 1200x800 gives about 1067 by 800, a ratio near 1.334. The 0.02
                 // tolerance absorbs rounding to whole pixels.
-                addResult(StringPool.Text202(), aspectResult.Success && System.Math.Abs(ratio - 4D / 3D) < 0.02, aspectResult.Width + StringPool.Text170() + aspectResult.Height + StringPool.Text203() + ratio.ToString(StringPool.Text204()));
+                addResult(StringPool.Text202(), aspectResult.Success && Math.Abs(ratio - 4D / 3D) < 0.02, aspectResult.Width + StringPool.Text170() + aspectResult.Height + StringPool.Text203() + ratio.ToString(StringPool.Text204()));
 
                 string extensionSourcePath = Path.Combine(workDir, StringPool.Text205());
                 CreateSampleImage(extensionSourcePath, 800, 600);
@@ -305,7 +305,7 @@ namespace ImageDiagnostics
                             graphics.FillEllipse(dotBrush, width * 0.06f + dot * width * 0.07f, height * 0.25f, width * 0.05f, width * 0.05f);
                     }
 
-                    using (var pen = new System.Drawing.Pen(Color.FromArgb(90, 255, 255, 255), System.Math.Max(2f, width / 300f)))
+                    using (var pen = new Pen(Color.FromArgb(90, 255, 255, 255), Math.Max(2f, width / 300f)))
                     {
                         graphics.DrawRectangle(pen, width * 0.08f, height * 0.55f, width * 0.84f, height * 0.32f);
                     }

@@ -665,8 +665,8 @@ namespace ImageTrim.UI
                 Directory.CreateDirectory(root);
                 string name = "paste-" + DateTime.Now.ToString("yyyyMMdd-HHmmss-fff", CultureInfo.InvariantCulture) + ".png";
                 string path = Path.Combine(root, name);
-                var enc = new System.Windows.Media.Imaging.PngBitmapEncoder();
-                enc.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bmp));
+                var enc = new PngBitmapEncoder();
+                enc.Frames.Add(BitmapFrame.Create(bmp));
                 using (FileStream fs = File.Create(path)) enc.Save(fs);
                 return path;
             }
